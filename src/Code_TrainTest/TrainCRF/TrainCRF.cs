@@ -71,5 +71,19 @@ namespace TrainCRF
 
 			return -result;
 		}
+
+		// Forward differences on a clone: the CRFs share the array they were handed.
+		public double[] gradient(double[] parameters)
+		{
+			double f = logLikelyhood(parameters);
+			double[] p = (double[])parameters.Clone(), g = new double[p.Length];
+			for (int i = 0; i < p.Length; i++)
+			{
+				p[i] += 1e-6;
+				g[i] = (logLikelyhood(p) - f) / 1e-6;
+				p[i] = parameters[i];
+			}
+			return g;
+		}
     }
 }
