@@ -33,9 +33,7 @@ namespace TrainCRF
 
 			Console.WriteLine("Prepare for the Descent!");
 
-            double[] x = ConjugateGradient.conjGradDescent(fx,trainCRF[0].getParameters(),dfx,1e-6,0.01);
-
-            return x;
+            return ConjugateGradient.conjGradDescent(fx,trainCRF[0].getParameters(),dfx,1e-6,0.01);
         }
 
 
@@ -63,7 +61,7 @@ namespace TrainCRF
 						}
 					}
 				}
-				result -= (double)trainCRF[i].logZ;
+				result -= trainCRF[i].logZ;
 				trainCRF[i].loadParameters(origParameters);
 			} 
 			//regularization
